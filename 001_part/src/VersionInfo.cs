@@ -1,0 +1,4 @@
+public static class VersionInfo
+{
+    public static bool defaultLanguageForcedOnLoad;
+}
