@@ -196,6 +196,12 @@ namespace PlayerIOClient.Internal {
         /// to the pool, so nothing may touch receiveBuffer after this.
         /// </summary>
         private void receiveLoopEnded(SocketError errorCode, string message) {
+            // A failure from the send side closed the socket, so it is the reason, not the aborted
+            // receive that followed.
+            if (this.sendSocketError.HasValue) {
+                errorCode = this.sendSocketError.Value;
+                message = this.sendSocketErrorMessage;
+            }
             this.isConnected = false;
             if (!this.socketIsClosed) {
                 try {
