@@ -1,11 +1,15 @@
 // The README's start command. It does the engine's part (creates the game script and calls Start, as
 // the engine does on its first frame), then uses the web-API channel as the client's callers do,
-// against the stand-in server.
+// against the stand-in server. Last it serves a MessageConnection on a loopback socket and sends it one
+// message in the binary protocol.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using PlayerIOClient;
+using PlayerIOClient.Internal;
 using StandIns;
 using static PlayerIOClient.Internal.PlayerIOService;
 
@@ -41,6 +45,21 @@ try {
 		new BigDBObjectId() { Table = "PlayerObjects", Keys = new List<string>() { "player-1" } },
 	} }.CallAsync(ok, fail));
 	Print("Loaded", loaded);
+
+	var listener = new TcpListener(IPAddress.Loopback, 0);
+	listener.Start();
+	var accepting = listener.AcceptSocketAsync();
+	var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+	socket.Connect(listener.LocalEndpoint);
+	new GameConnection().Start(await accepting);
+	var client = new GameConnection();
+	client.Start(socket);
+	client.SendProtocolSelection(MessageProtcol.Binary);
+	client.Send(new Message("hello", "player-1", 42));
+	var reply = await client.Answer.Task.WaitAsync(TimeSpan.FromSeconds(10));
+	Console.WriteLine("Answered message " + reply.Type + ": " + string.Join(", ", Enumerable.Range(0, reply.Count).Select(i => reply[i])));
+	client.Disconnect();
+	listener.Stop();
 } catch (Exception e) {
 	Console.WriteLine("Failed: " + e.Message);
 	return 1;
@@ -73,5 +92,26 @@ class LoadOrCreatePlayers : LoadOrCreateObjectsCall<List<BigDBObject>> {
 class LoadPlayers : LoadObjectsCall<List<BigDBObject>> {
 	public override List<BigDBObject> Convert(LoadObjectsOutput output) {
 		return output.Objects;
+	}
+}
+
+// Answers each message it is sent with a "welcome" message, and keeps a "welcome" that it gets.
+class GameConnection : MessageConnection {
+	public readonly TaskCompletionSource<Message> Answer = new TaskCompletionSource<Message>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+	public void Start(Socket socket) {
+		Setup(new BufferPool(8192), new BufferPool(8192), socket, socket.RemoteEndPoint);
+	}
+
+	public override void OnMessage(Message message) {
+		if (message.Type == "welcome") {
+			Answer.TrySetResult(message);
+		} else {
+			Send(new Message("welcome", "hello back, " + message[0], message.Count));
+		}
+	}
+
+	public override void Disconnected(SocketError error, string message) {
+		Answer.TrySetException(new SocketException((int)error));
 	}
 }

@@ -141,7 +141,7 @@ namespace PlayerIOClient.Internal {
                                 // request.
                                 if (this.httpRequest.Headers.TryGetValue("upgrade", out upgradeVal) && string.Compare(upgradeVal, "websocket", true) == 0) {
                                     using (var result = new MemoryStream(2048))
-                                    using (var rw = new StreamWriter(result, Encoding.UTF8)) {
+                                    using (var rw = new StreamWriter(result, new UTF8Encoding(false))) {
                                         rw.WriteLine("HTTP/1.1 101 WebSocket Protocol Handshake");
                                         rw.WriteLine("Upgrade: websocket");
                                         rw.WriteLine("Connection: Upgrade");
@@ -251,5 +251,10 @@ namespace PlayerIOClient.Internal {
         public virtual HTTP_RESPONSE GetHttpReply(HTTP_REQUEST request) {
             return null;
         }
+
+        /// <summary>
+        /// Receives each whole message that the deserializer reads.
+        /// </summary>
+        public abstract void OnMessage(Message message);
     }
 }
