@@ -70,10 +70,7 @@ public class MessageConnectionTests : IDisposable {
 	}
 
 	static byte[] Binary(Message message) {
-		using (var writer = new BufferWriter()) {
-			new MessageSerializer().Serialize(message, writer);
-			return writer.GetBytes();
-		}
+		return new MessageSerializer().Serialize(message).Array;
 	}
 
 	static Message Read(byte[] binary) {

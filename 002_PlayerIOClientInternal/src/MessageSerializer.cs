@@ -35,6 +35,13 @@ namespace PlayerIOClient.Internal {
             }
         }
 
+        public Message.Serialized Serialize(Message message) {
+            using (var writer = new BufferWriter()) {
+                this.Serialize(message, writer);
+                return new Message.Serialized(writer.GetBytes());
+            }
+        }
+
         static void writeBytes(BufferWriter writer, byte[] bytes) {
             writer.Write(BitConverter.GetBytes(bytes.Length));
             writer.Write(bytes);

@@ -46,10 +46,7 @@ namespace PlayerIOClient.Internal {
         }
 
         public static Message.Serialized Frame(BufferWriter bw, Message message, MessageSerializer serializer, out Message.Serialized binary) {
-            using (var body = new BufferWriter()) {
-                serializer.Serialize(message, body);
-                binary = new Message.Serialized(body.GetBytes());
-            }
+            binary = serializer.Serialize(message);
             return Frame(bw, binary);
         }
 
@@ -96,10 +93,7 @@ namespace PlayerIOClient.Internal {
         }
 
         public static Message.Serialized Frame(BufferWriter bw, Message message, MessageSerializer serializer, out Message.Serialized binary) {
-            using (var body = new BufferWriter()) {
-                serializer.Serialize(message, body);
-                binary = new Message.Serialized(body.GetBytes());
-            }
+            binary = serializer.Serialize(message);
             return Frame(bw, binary);
         }
 
