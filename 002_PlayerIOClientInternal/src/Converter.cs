@@ -23,13 +23,20 @@ namespace PlayerIOClient.Internal {
 			}
 			var result = new RoomInfo[rooms.Count];
 			for(int i = 0; i < rooms.Count; i++) {
-				var roomData = new Dictionary<string, string>();
-				if(rooms[i].RoomData != null) {
-					foreach(var pair in rooms[i].RoomData) {
-						roomData[pair.Key] = pair.Value;
-					}
+				result[i] = new RoomInfo() { Id = rooms[i].Id, RoomType = rooms[i].RoomType, OnlineUsers = rooms[i].OnlineUsers, RoomData = Convert(rooms[i].RoomData) };
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// A KeyValue list, null included, as a dictionary; a later pair with the same key wins.
+		/// </summary>
+		public static Dictionary<string, string> Convert(List<PlayerIOService.KeyValue> pairs) {
+			var result = new Dictionary<string, string>();
+			if(pairs != null) {
+				foreach(var pair in pairs) {
+					result[pair.Key] = pair.Value;
 				}
-				result[i] = new RoomInfo() { Id = rooms[i].Id, RoomType = rooms[i].RoomType, OnlineUsers = rooms[i].OnlineUsers, RoomData = roomData };
 			}
 			return result;
 		}

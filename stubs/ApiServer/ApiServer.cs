@@ -11,6 +11,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using PlayerIOClient;
+using PlayerIOClient.Internal;
 using PlayerIOClient.Internal.MPB;
 using static PlayerIOClient.Internal.PlayerIOService;
 
@@ -138,12 +139,12 @@ namespace StandIns {
 				}
 				case 30: {
 					var a = Serializer.Deserialize<ListRoomsArgs>(args);
-					var criteria = toDictionary(a.SearchCriteria);
+					var criteria = Converter.Convert(a.SearchCriteria);
 					var found = rooms.Where(r => r.Type == a.RoomType && r.Visible && criteria.All(c => r.Data.TryGetValue(c.Key, out var v) && v == c.Value)).Skip(a.ResultOffset);
 					if(a.ResultLimit > 0) {
 						found = found.Take(a.ResultLimit);
 					}
-					return new ListRoomsOutput() { Rooms = found.Select(r => new RoomInfoMessage() { Id = r.Id, RoomType = r.Type, OnlineUsers = r.Joins, RoomData = r.Data.Select(d => new KeyValue() { Key = d.Key, Value = d.Value }).ToList() }).ToList() };
+					return new ListRoomsOutput() { Rooms = found.Select(r => new RoomInfoMessage() { Id = r.Id, RoomType = r.Type, OnlineUsers = r.Joins, RoomData = Converter.Convert(r.Data) }).ToList() };
 				}
 				case 82: {
 					var a = Serializer.Deserialize<LoadOrCreateObjectsArgs>(args);
@@ -206,7 +207,7 @@ namespace StandIns {
 			if(rooms.Exists(r => r.Id == id)) {
 				throw new PlayerIOError(ErrorCode.RoomAlreadyExists, "Room already exists: " + id);
 			}
-			var room = new Room() { Id = id, Type = type, Visible = visible, Data = toDictionary(data) };
+			var room = new Room() { Id = id, Type = type, Visible = visible, Data = Converter.Convert(data) };
 			rooms.Add(room);
 			return room;
 		}
@@ -233,14 +234,6 @@ namespace StandIns {
 
 		string nextVersion() {
 			return (++lastVersion).ToString();
-		}
-
-		static Dictionary<string, string> toDictionary(List<KeyValue> pairs) {
-			var result = new Dictionary<string, string>();
-			foreach(var pair in pairs ?? new List<KeyValue>()) {
-				result[pair.Key] = pair.Value;
-			}
-			return result;
 		}
 	}
 }
