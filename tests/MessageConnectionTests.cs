@@ -166,10 +166,12 @@ public class MessageConnectionTests : IDisposable {
 	}
 
 	[Fact]
-	public void HttpRequestGetsTheReplyThenTheConnectionCloses() {
+	public void HttpRequestInTwoWritesGetsTheReplyThenTheConnectionCloses() {
 		server.Reply = new HTTP_RESPONSE() { ContentType = "text/plain", Content = Encoding.UTF8.GetBytes("hello") };
 		client.Connect(IPAddress.Loopback, Port);
-		client.Send(Encoding.ASCII.GetBytes("GET /status HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n"));
+		client.Send(Encoding.ASCII.GetBytes("GET /status HTTP/1.1\r\n"));
+		Thread.Sleep(300);
+		client.Send(Encoding.ASCII.GetBytes("Host: 127.0.0.1\r\n\r\n"));
 		var reply = Encoding.UTF8.GetString(ReceiveUntil(r => false));
 		Assert.StartsWith("HTTP/1.1 200 OK", reply);
 		Assert.Contains("Content-Type: text/plain", reply);

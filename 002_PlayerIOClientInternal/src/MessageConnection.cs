@@ -115,11 +115,12 @@ namespace PlayerIOClient.Internal {
                     break;
 
                 // Only the first chunk is inspected. Its first byte names the protocol, and any
-                // remaining bytes are parsed again under the chosen protocol.
+                // remaining bytes are parsed again under the chosen protocol. Once an HTTP request
+                // has begun, later chunks go on as Http.
                 case MessageProtcol.Auto:
                     // Reads buffer[0], not buffer[start]. This is correct only while callers pass
                     // start as 0 in this state.
-                    var selectedProtocol = (MessageProtcol)buffer[0];
+                    var selectedProtocol = this.httpRequest != null ? MessageProtcol.Http : (MessageProtcol)buffer[0];
                     switch (selectedProtocol) {
                         case MessageProtcol.Binary:
                         case MessageProtcol.WebsocketRfc6544Binary:
