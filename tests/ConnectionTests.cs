@@ -5,7 +5,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using PlayerIOClient;
 using PlayerIOClient.Internal;
+using StandIns;
 using Xunit;
 
 public class ConnectionTests : IDisposable {
@@ -115,12 +117,18 @@ public class ConnectionTests : IDisposable {
 	}
 
 	[Fact]
-	public void ExceptionFromReceivedBytesDoesNotStopTheLoop() {
+	public void ExceptionFromReceivedBytesIsReportedAndDoesNotStopTheLoop() {
+		using var server = new ApiServer();
+		PlayerIO.ApiEndpoint = server.Endpoint;
+		new HB_FullInit().Start();
 		Setup();
 		connection.ThrowOnNextBytes = true;
 		peer.Send(new byte[] { 1 });
 		Assert.Equal(new byte[] { 1 }, Next());
 		peer.Send(new byte[] { 2 });
 		Assert.Equal(new byte[] { 2 }, Next());
+		// The report reaches the web API through WriteError.
+		Assert.True(server.Errors.TryTake(out var report, 10000));
+		Assert.Equal("PlayerIOClient.SocketLibrary: fails once", report);
 	}
 }

@@ -173,7 +173,7 @@ public class WebApiTests : IDisposable {
 
 	[Fact]
 	public void CallsThatCannotRunThrowAtTheCallSite() {
-		Assert.Throws<PlayerIOError>(() => channel.WriteError("source", "error", null, null, null));
+		Assert.Throws<PlayerIOError>(() => channel.Call<WriteErrorArgs, WriteErrorOutput, PlayerIOError>(50, new WriteErrorArgs()));
 		PlayerIO.owner = null;
 		Assert.Throws<PlayerIOError>(() => channel.Connect("game", null, "user", null, null, null, null));
 	}

@@ -271,6 +271,7 @@ namespace PlayerIOClient.Internal {
                         this.handleSendError(errorCode, null);
                     }
                 } catch (Exception e) {
+                    this.sendBufferPool.ReturnBuffer(buffer.Buffer);
                     this.handleSendError(errorCode, e.Message);
                 }
             } else {
@@ -299,22 +300,25 @@ namespace PlayerIOClient.Internal {
 
         /// <summary>
         /// Only the first error is kept. Later calls do nothing once isConnected is false, so the
-        /// reason reported is that of the earliest failure.
+        /// reason reported is that of the earliest failure. The lock keeps two failing send
+        /// callbacks from both passing the check.
         /// </summary>
         private void handleSendError(SocketError error, string message) {
-            if (this.isConnected) {
-                this.isConnected = false;
-                this.sendSocketError = new Nullable<SocketError>(error);
-                this.sendSocketErrorMessage = message;
+            lock (this) {
+                if (this.isConnected) {
+                    this.isConnected = false;
+                    this.sendSocketError = new Nullable<SocketError>(error);
+                    this.sendSocketErrorMessage = message;
 
-                if (!this.socketIsClosed) {
-                    // Set before closing so the receive-side cleanup does not shut down the socket
-                    // a second time.
-                    this.socketIsClosed = true;
-                    try {
-                        this.socket.Shutdown(SocketShutdown.Both);
-                        this.socket.Close();
-                    } catch { }
+                    if (!this.socketIsClosed) {
+                        // Set before closing so the receive-side cleanup does not shut down the
+                        // socket a second time.
+                        this.socketIsClosed = true;
+                        try {
+                            this.socket.Shutdown(SocketShutdown.Both);
+                            this.socket.Close();
+                        } catch { }
+                    }
                 }
             }
         }

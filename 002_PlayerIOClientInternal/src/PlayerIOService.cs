@@ -55,10 +55,10 @@ namespace PlayerIOClient.Internal {
 			Call<CreateJoinRoomArgs, CreateJoinRoomOutput, PlayerIOError>(27, new CreateJoinRoomArgs() { RoomId = roomId, RoomType = roomType, Visible = visible, RoomData = Converter.Convert(roomData), JoinData = Converter.Convert(joinData), IsDevRoom = isDevRoom }, onSuccess == null ? null : new Callback<CreateJoinRoomOutput>(success => onSuccess(success)), onError);
 		}
 		/// <summary>
-		/// Method id 50. No callbacks are passed, and the single-result Call overload is used.
+		/// Method id 50. No callbacks are passed, so the report is sent and its reply is not read.
 		/// </summary>
 		public void WriteError(string source, string error, string details, string stacktrace, Dictionary<string, string> extraData) {
-			Call<WriteErrorArgs, WriteErrorOutput, PlayerIOError>(50, new WriteErrorArgs() { Source = source, Error = error, Details = details, Stacktrace = stacktrace, ExtraData = Converter.Convert(extraData) });
+			Call<WriteErrorArgs, WriteErrorOutput, PlayerIOError>(50, new WriteErrorArgs() { Source = source, Error = error, Details = details, Stacktrace = stacktrace, ExtraData = Converter.Convert(extraData) }, null, null);
 		}
 		/// <summary>
 		/// Method id 88. Only the list of version strings from the reply reaches onSuccess. NoLocks
@@ -135,7 +135,7 @@ namespace PlayerIOClient.Internal {
 
 			/// <summary>
 			/// The single-result overload always throws on this channel. Anything that goes through
-			/// it, including WriteError, fails at the call site.
+			/// it fails at the call site.
 			/// </summary>
 			public override O Call<A, O, E>(int method, A args) {
 				throw new PlayerIOError(ErrorCode.GeneralError, "Synchronous calls are not support with Unity3D, because they would stall the entire unity runtime");

@@ -1,8 +1,10 @@
 // Stand-in for the game-services web API that PlayerIOService.HttpChannel posts to (a game's server is
 // not rebuilt). It listens on 127.0.0.1 on a free port and answers POST {Endpoint}/{methodId} for the
-// methods 10, 21, 24, 27, 30, 82, 85 and 88 with the reply preamble that HttpChannel reads (flag byte,
-// optional token, status byte), then the output or an ErrorOutput. Rooms and objects live in memory.
+// methods 10, 21, 24, 27, 30, 50, 82, 85 and 88 with the reply preamble that HttpChannel reads (flag
+// byte, optional token, status byte), then the output or an ErrorOutput. Rooms, objects and error
+// reports live in memory.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -54,6 +56,11 @@ namespace StandIns {
 
 		public string Endpoint { get; private set; }
 
+		/// <summary>
+		/// The error reports received through WriteError (method 50), in order, each as "source: error".
+		/// </summary>
+		public readonly BlockingCollection<string> Errors = new BlockingCollection<string>();
+
 		public void Dispose() {
 			listener.Close();
 		}
@@ -66,7 +73,11 @@ namespace StandIns {
 				} catch(Exception) {
 					return;
 				}
-				handle(context);
+				try {
+					handle(context);
+				} catch(Exception e) when(e is ObjectDisposedException || e is HttpListenerException) {
+					// Disposed, or the caller went away, while a reply was being written.
+				}
 			}
 		}
 
@@ -84,7 +95,8 @@ namespace StandIns {
 			try {
 				int method = int.Parse(context.Request.Url.Segments.Last());
 				string token = context.Request.Headers["playertoken"];
-				if(method != 10 && (token == null || !tokens.Contains(token))) {
+				// Connect hands out the token; an error report may come before it.
+				if(method != 10 && method != 50 && (token == null || !tokens.Contains(token))) {
 					throw new PlayerIOError(ErrorCode.NotAuthenticated, "A known playertoken is needed for method " + method);
 				}
 				output = call(method, body, ref newToken);
@@ -145,6 +157,11 @@ namespace StandIns {
 						found = found.Take(a.ResultLimit);
 					}
 					return new ListRoomsOutput() { Rooms = found.Select(r => new RoomInfoMessage() { Id = r.Id, RoomType = r.Type, OnlineUsers = r.Joins, RoomData = Converter.Convert(r.Data) }).ToList() };
+				}
+				case 50: {
+					var a = Serializer.Deserialize<WriteErrorArgs>(args);
+					Errors.Add(a.Source + ": " + a.Error);
+					return new WriteErrorOutput();
 				}
 				case 82: {
 					var a = Serializer.Deserialize<LoadOrCreateObjectsArgs>(args);
