@@ -35,7 +35,7 @@ namespace PlayerIOClient.Internal {
         /// Set only by handleSendError. The receive loop checks it so the failure that stopped
         /// sending becomes the reason given to Disconnected.
         /// </summary>
-        Nullable<SocketError> sendSocketError = null;
+        SocketError? sendSocketError = null;
         string sendSocketErrorMessage = null;
         bool socketIsClosed = false;
         /// <summary>
@@ -86,12 +86,10 @@ namespace PlayerIOClient.Internal {
             if (errorCounter++ < 3) {
                 // Reported on a pool thread so a slow or failing error channel never stalls the
                 // socket callback. Any exception from the report is swallowed.
-                ThreadPool.QueueUserWorkItem((param0) => {
+                ThreadPool.QueueUserWorkItem((state) => {
                     try {
                         LogWarn(message, e);
-                        string eventType = "PlayerIOClient.SocketLibrary";
-                        var client = PlayerIO.GetChannel();
-                        client.WriteError(eventType, e.Message, Environment.MachineName, e.StackTrace, null);
+                        PlayerIO.GetChannel().WriteError("PlayerIOClient.SocketLibrary", e.Message, Environment.MachineName, e.StackTrace, null);
                     } catch { }
                 });
             }
@@ -105,7 +103,7 @@ namespace PlayerIOClient.Internal {
         /// Bytes already read from the socket elsewhere can be passed in initialBytes. They are fed
         /// to ReceivedBytes before the first BeginReceive so they are handled ahead of later data.
         /// </summary>
-        public void Setup(BufferPool sendBufferPool, BufferPool receiveBufferPool, Socket socket, EndPoint remoteEndPoint, byte[] initialBytes, int initalBytesStart, int initialBytesCount) {
+        public void Setup(BufferPool sendBufferPool, BufferPool receiveBufferPool, Socket socket, EndPoint remoteEndPoint, byte[] initialBytes, int initialBytesStart, int initialBytesCount) {
             this.socket = socket;
             this.remoteEndPoint = remoteEndPoint;
             this.onReceiveCallback = new AsyncCallback(this.receiveCallback);
@@ -127,7 +125,7 @@ namespace PlayerIOClient.Internal {
 
             if (initialBytes != null) {
                 try {
-                    this.ReceivedBytes(initialBytes, initalBytesStart, initialBytesCount);
+                    this.ReceivedBytes(initialBytes, initialBytesStart, initialBytesCount);
                 } catch (Exception e) {
                     saveError("Initial SocketConnection.ReceivedBytes ERROR: " + e.Message + ", Appdomain@ " + AppDomain.CurrentDomain.FriendlyName, e);
                 }
@@ -307,7 +305,7 @@ namespace PlayerIOClient.Internal {
             lock (this) {
                 if (this.isConnected) {
                     this.isConnected = false;
-                    this.sendSocketError = new Nullable<SocketError>(error);
+                    this.sendSocketError = error;
                     this.sendSocketErrorMessage = message;
 
                     if (!this.socketIsClosed) {
