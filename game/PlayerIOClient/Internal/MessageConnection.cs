@@ -172,8 +172,8 @@ namespace PlayerIOClient.Internal {
                                             this.httpRequest.Body.Read(keyChallengeBytes, 8, 8);
                                             this.addKeyBytes(keyChallengeBytes, 0, reqHeaders["sec-websocket-key1"]);
                                             this.addKeyBytes(keyChallengeBytes, 4, reqHeaders["sec-websocket-key2"]);
-                                            var result2 = MD5.Create().ComputeHash(keyChallengeBytes);
-                                            result.Write(result2, 0, result2.Length);
+                                            var challengeResponse = MD5.Create().ComputeHash(keyChallengeBytes);
+                                            result.Write(challengeResponse, 0, challengeResponse.Length);
 
                                             setProtocol(MessageProtcol.WebsocketV76Base64, true);
                                         }
@@ -229,14 +229,14 @@ namespace PlayerIOClient.Internal {
         /// number, divided by its space count. For the key "1 2 3", that is 123 / 2 = 61. A key
         /// with no spaces throws on the division by zero.
         /// </summary>
-        void addKeyBytes(byte[] challengeResponse, int position, string key) {
-            var digits = key.ToCharArray();
-            var number = Int64.Parse(new string(Array.FindAll(digits, (char c) => c >= '0' && c <= '9')));
-            var spaces = Array.FindAll(digits, (char c) => c == ' ').Length;
+        void addKeyBytes(byte[] keyChallengeBytes, int position, string key) {
+            var keyChars = key.ToCharArray();
+            var number = Int64.Parse(new string(Array.FindAll(keyChars, (char c) => c >= '0' && c <= '9')));
+            var spaces = Array.FindAll(keyChars, (char c) => c == ' ').Length;
             var target = (int)(number / spaces);
             var bigend = BitConverter.GetBytes(target);
             if (BitConverter.IsLittleEndian) Array.Reverse(bigend);
-            Array.Copy(bigend, 0, challengeResponse, position, 4);
+            Array.Copy(bigend, 0, keyChallengeBytes, position, 4);
         }
 
         /// <summary>
