@@ -19,11 +19,11 @@ namespace PlayerIOClient.Internal {
 		public abstract void SetToken(string token);
 
 		/// <summary>
-		/// Method id 10. A null onSuccess stays null instead of being wrapped, so the transport can
-		/// tell that no success callback exists and skip parsing the body.
+		/// Method id 10. A null onSuccess is passed on as null, so the transport can tell that no
+		/// success callback exists and skip parsing the body.
 		/// </summary>
 		public void Connect(string gameId, string connectionId, string userId, string auth, string partnerId, Callback<ConnectOutput> onSuccess, Callback<PlayerIOError> onError) {
-			Call<ConnectArgs, ConnectOutput, PlayerIOError>(10, new ConnectArgs() { GameId = gameId, ConnectionId = connectionId, UserId = userId, Auth = auth, PartnerId = partnerId }, onSuccess == null ? null : new Callback<ConnectOutput>(success => onSuccess(success)), onError);
+			Call<ConnectArgs, ConnectOutput, PlayerIOError>(10, new ConnectArgs() { GameId = gameId, ConnectionId = connectionId, UserId = userId, Auth = auth, PartnerId = partnerId }, onSuccess, onError);
 		}
 
 		/// <summary>
@@ -38,7 +38,7 @@ namespace PlayerIOClient.Internal {
 		/// onSuccess unchanged.
 		/// </summary>
 		public void JoinRoom(string roomId, Dictionary<string, string> joinData, bool isDevRoom, Callback<JoinRoomOutput> onSuccess, Callback<PlayerIOError> onError) {
-			Call<JoinRoomArgs, JoinRoomOutput, PlayerIOError>(24, new JoinRoomArgs() { RoomId = roomId, JoinData = Converter.Convert(joinData), IsDevRoom = isDevRoom }, onSuccess == null ? null : new Callback<JoinRoomOutput>(success => onSuccess(success)), onError);
+			Call<JoinRoomArgs, JoinRoomOutput, PlayerIOError>(24, new JoinRoomArgs() { RoomId = roomId, JoinData = Converter.Convert(joinData), IsDevRoom = isDevRoom }, onSuccess, onError);
 		}
 		/// <summary>
 		/// Method id 30. Room messages are converted to RoomInfo before the callback sees them. A
@@ -52,7 +52,7 @@ namespace PlayerIOClient.Internal {
 		/// Method id 27. Room data and join data are sent as separate repeated fields, 4 and 5.
 		/// </summary>
 		public void CreateJoinRoom(string roomId, string roomType, bool visible, Dictionary<string, string> roomData, Dictionary<string, string> joinData, bool isDevRoom, Callback<CreateJoinRoomOutput> onSuccess, Callback<PlayerIOError> onError) {
-			Call<CreateJoinRoomArgs, CreateJoinRoomOutput, PlayerIOError>(27, new CreateJoinRoomArgs() { RoomId = roomId, RoomType = roomType, Visible = visible, RoomData = Converter.Convert(roomData), JoinData = Converter.Convert(joinData), IsDevRoom = isDevRoom }, onSuccess == null ? null : new Callback<CreateJoinRoomOutput>(success => onSuccess(success)), onError);
+			Call<CreateJoinRoomArgs, CreateJoinRoomOutput, PlayerIOError>(27, new CreateJoinRoomArgs() { RoomId = roomId, RoomType = roomType, Visible = visible, RoomData = Converter.Convert(roomData), JoinData = Converter.Convert(joinData), IsDevRoom = isDevRoom }, onSuccess, onError);
 		}
 		/// <summary>
 		/// Method id 50. No callbacks are passed, so the report is sent and its reply is not read.
@@ -120,7 +120,7 @@ namespace PlayerIOClient.Internal {
 			/// example ".../21" when creating a room. The stored header table is passed with the
 			/// request, so this call sends whatever token was set last.
 			/// </summary>
-			private WWW getRequest<A>(int method, IMessage args) {
+			private WWW getRequest(int method, IMessage args) {
 				try {
 					byte[] data = Serializer.Serialize(args);
 					// A message whose fields are all omitted serializes to zero bytes. In that
@@ -162,7 +162,7 @@ namespace PlayerIOClient.Internal {
 			/// themselves, are caught below and logged. They never reach the engine or the caller.
 			/// </summary>
 			private IEnumerator call<A, O, E>(int method, A args, Callback<O> success, Callback<E> error) where A : IMessage, new() where O : IMessage, new() where E : Exception {
-				WWW request = getRequest<A>(method, args);
+				WWW request = getRequest(method, args);
 				// Yielding a WWW suspends the coroutine until the transfer finishes, so nothing
 				// after this line runs on the frame the request was made.
 				yield return request;
